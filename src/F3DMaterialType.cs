@@ -1,0 +1,7 @@
+public enum F3DMaterialType
+{
+    None,
+    Standard,
+    Blend,
+    Multimaterial
+}

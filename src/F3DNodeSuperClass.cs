@@ -1,0 +1,9 @@
+public enum F3DNodeSuperClass
+{
+    Helper,
+    GeometryClass,
+    Camera,
+    Light,
+    Shape,
+    Targetobject
+}

@@ -1,0 +1,9 @@
+public enum F3DNodeType
+{
+    None,
+    Omni,
+    FreeSpot,
+    TargetDirect,
+    FreeDirect,
+    TargetPoint
+}

@@ -1,0 +1,7 @@
+public enum F3DTextureMapType
+{
+    BITMAP,
+    NormalBump,
+    Flare3DCubeMapTexture,
+    VertexColor
+}
