@@ -212,12 +212,13 @@ public class FBXFileMaterial {
 	}
 	
 	/// <summary>
-	/// Returns the text after the last folder separator. When there is none, LastIndexOf gives -1,
-	/// so index is 0 and the whole path is returned. With '/' as the separator, "tex/wood/oak.png"
-	/// gives index 9 and returns "oak.png". A path ending in a separator gives an empty string.
+	/// Returns the text after the last folder separator, '/' or '\'. When there is none,
+	/// LastIndexOf gives -1, so index is 0 and the whole path is returned. "tex/wood/oak.png" gives
+	/// index 9 and returns "oak.png"; "C:\textures\wood.jpg" returns "wood.jpg". A path ending in a
+	/// separator gives an empty string.
 	/// </summary>
 	private string extractFileName(string path) {
-		int index = Math.Max(path.LastIndexOf(Constants.folderSeparator), path.LastIndexOf(Constants.folderSeparator)) + 1;
+		int index = Math.Max(path.LastIndexOf(Constants.folderSeparator), path.LastIndexOf("\\")) + 1;
 		string file_name = path.Substring(index, path.Length - index);
 		return file_name;
 	} 
