@@ -1494,7 +1494,7 @@ public class F3DExporter
     
     /// <summary>
     /// A NormalBump map is exported through its inner normal map, but it is stored under the outer
-    /// map, so the index returned for corrected is -1 unless that inner map is also stored.
+    /// map, so the outer map's index is returned.
     /// </summary>
     private string writeMap (F3DTextureMapData mapSource, F3DFBXNode node)
     {
@@ -1580,7 +1580,7 @@ public class F3DExporter
 				mapChunk.addAtribute ("source", Path.GetFileNameWithoutExtension (file) + ".png");
             }
 		}
-        return textureMapIndexInDictionary(mMaps, corrected).ToString ();
+        return textureMapIndexInDictionary(mMaps, mapSource).ToString ();
     }
     
     private string writeParamAnimation (F3DTextureMapData mapSource, F3DFBXNode node)

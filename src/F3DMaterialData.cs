@@ -92,7 +92,8 @@ public class F3DMaterialData
 
         specularColor = material.specularColor;
         specularLevel = material.specularFactor;
-        glossiness = material.shininessFactor;
+        // FBX's shininess exponent runs to about 100; glossiness is a fraction.
+        glossiness = material.shininessFactor / 100f;
         specularMap = createMap(material.specularName, material);
         specularMapEnable = specularMap != null;
         specularMapAmount = material.specularFactor;
