@@ -14,9 +14,9 @@ public class ExportTests : IDisposable
         Directory.Delete(mOut, true);
     }
 
-    private PlayerRun export(string fbxFile, string textureDir)
+    private PlayerRun export(string fbxFile, string textureDir, string option = "")
     {
-        return new PlayerRun("-fbxFileName", fbxFile, "-textureDir", textureDir, "-outDirectory", mOut, "-outFileName", "car.farw");
+        return new PlayerRun("-fbxFileName", fbxFile, "-textureDir", textureDir, "-outDirectory", mOut, "-outFileName", "car.farw", option);
     }
 
     private static string attribute(XElement element, string name)
@@ -95,5 +95,15 @@ public class ExportTests : IDisposable
         Assert.Equal(1, run.exitCode);
         Assert.Matches("ERROR: Import failed: .+", run.output);
         Assert.False(File.Exists(Path.Combine(mOut, "car.farw")));
+    }
+
+    [Fact]
+    public void VerboseExportPrintsTheLibraryAndNativeNodeTrees()
+    {
+        PlayerRun run = export(Path.Combine(PlayerRun.DataDirectory, "car.fbx"), Path.Combine(PlayerRun.DataDirectory, "textures"), "-verbose");
+
+        Assert.Equal(0, run.exitCode);
+        string tree = "RootNode\n\tCar\n\t\tBody\n\t\tWheel\n\tCam\n\tLamp\n";
+        Assert.Equal(2, run.output.Split(tree).Length - 1);
     }
 }
