@@ -166,13 +166,7 @@ namespace UnityEngine
                 {
                     return zero;
                 }
-                return new Matrix4x4
-                {
-                    m00 = result.M11, m01 = result.M12, m02 = result.M13, m03 = result.M14,
-                    m10 = result.M21, m11 = result.M22, m12 = result.M23, m13 = result.M24,
-                    m20 = result.M31, m21 = result.M32, m22 = result.M33, m23 = result.M34,
-                    m30 = result.M41, m31 = result.M42, m32 = result.M43, m33 = result.M44
-                };
+                return fromNumerics(result);
             }
         }
 
@@ -181,16 +175,20 @@ namespace UnityEngine
             return new System.Numerics.Matrix4x4(m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33);
         }
 
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+        private static Matrix4x4 fromNumerics(System.Numerics.Matrix4x4 m)
         {
-            System.Numerics.Matrix4x4 p = System.Numerics.Matrix4x4.Multiply(a.toNumerics(), b.toNumerics());
             return new Matrix4x4
             {
-                m00 = p.M11, m01 = p.M12, m02 = p.M13, m03 = p.M14,
-                m10 = p.M21, m11 = p.M22, m12 = p.M23, m13 = p.M24,
-                m20 = p.M31, m21 = p.M32, m22 = p.M33, m23 = p.M34,
-                m30 = p.M41, m31 = p.M42, m32 = p.M43, m33 = p.M44
+                m00 = m.M11, m01 = m.M12, m02 = m.M13, m03 = m.M14,
+                m10 = m.M21, m11 = m.M22, m12 = m.M23, m13 = m.M24,
+                m20 = m.M31, m21 = m.M32, m22 = m.M33, m23 = m.M34,
+                m30 = m.M41, m31 = m.M42, m32 = m.M43, m33 = m.M44
             };
+        }
+
+        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+        {
+            return fromNumerics(System.Numerics.Matrix4x4.Multiply(a.toNumerics(), b.toNumerics()));
         }
 
         public static bool operator ==(Matrix4x4 a, Matrix4x4 b) { return a.toNumerics() == b.toNumerics(); }
