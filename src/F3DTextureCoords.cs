@@ -5,8 +5,8 @@ public class F3DTextureCoords
 {
     public float uOffset;
     public float vOffset;
-    public float uTiling = 1f;
-    public float vTiling = 1f;
+    public float uTiling;
+    public float vTiling;
     public bool uOffsetAnimated;
     public bool vOffsetAnimated;
     public bool uTilingAnimated;

@@ -14,9 +14,9 @@ public class ExportTests : IDisposable
         Directory.Delete(mOut, true);
     }
 
-    private PlayerRun export(string fbxFile, string textureDir, string option = "")
+    private PlayerRun export(string fbxFile, string textureDir, params string[] options)
     {
-        return new PlayerRun("-fbxFileName", fbxFile, "-textureDir", textureDir, "-outDirectory", mOut, "-outFileName", "car.farw", option);
+        return new PlayerRun(new[] { "-fbxFileName", fbxFile, "-textureDir", textureDir, "-outDirectory", mOut, "-outFileName", "car.farw" }.Concat(options).ToArray());
     }
 
     private static string attribute(XElement element, string name)
