@@ -40,6 +40,7 @@ public class FBXFileImporter
 	public void destroyAll() {
 		if (mImporter != IntPtr.Zero) {
 			FBXFileImporter_DestroyAll(mImporter);
+			mImporter = IntPtr.Zero;
 		}
 	}
 	

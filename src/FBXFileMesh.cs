@@ -58,13 +58,9 @@ public class FBXFileMesh
     [DllImport("FBXSDKWindowsLibrary")] private static extern float FBXFileMesh_GetNormalY(IntPtr mesh, int index);
     [DllImport("FBXSDKWindowsLibrary")] private static extern float FBXFileMesh_GetNormalZ(IntPtr mesh, int index);
     [DllImport("FBXSDKWindowsLibrary")] private static extern int   FBXFileMesh_GetVerticeCount(IntPtr mesh);
-    /// <summary>
-    /// Vertex coordinates come back as int, unlike normals and positions, so any fractional part is
-    /// lost before reaching the vertices list.
-    /// </summary>
-    [DllImport("FBXSDKWindowsLibrary")] private static extern int   FBXFileMesh_GetVerticeX(IntPtr mesh, int index);
-    [DllImport("FBXSDKWindowsLibrary")] private static extern int   FBXFileMesh_GetVerticeY(IntPtr mesh, int index);
-    [DllImport("FBXSDKWindowsLibrary")] private static extern int   FBXFileMesh_GetVerticeZ(IntPtr mesh, int index);
+    [DllImport("FBXSDKWindowsLibrary")] private static extern float FBXFileMesh_GetVerticeX(IntPtr mesh, int index);
+    [DllImport("FBXSDKWindowsLibrary")] private static extern float FBXFileMesh_GetVerticeY(IntPtr mesh, int index);
+    [DllImport("FBXSDKWindowsLibrary")] private static extern float FBXFileMesh_GetVerticeZ(IntPtr mesh, int index);
     [DllImport("FBXSDKWindowsLibrary")] private static extern IntPtr FBXFileMesh_GetName(IntPtr mesh);
     [DllImport("FBXSDKWindowsLibrary")] private static extern int    FBXFileMesh_GetPositionsCount(IntPtr mesh);
     [DllImport("FBXSDKWindowsLibrary")] private static extern float  FBXFileMesh_GetPositionX(IntPtr mesh, int index);

@@ -50,10 +50,15 @@ public class ImportTests
         {
             Assert.Equal(mesh.controlPoints[(int)mesh.indices[i]].position, mesh.positions[i]);
         }
+        // Vertex coordinates keep their fractions.
+        Assert.Contains(new Vector3(0, 1.5f, 0), mesh.vertices);
         Assert.Single(mesh.UVs);
         Assert.Equal(8, mesh.UVs[0].Count);
         Assert.False(mesh.useColor);
         importer.destroyAll();
+        // A freed importer is neither freed again nor used.
+        importer.destroyAll();
+        Assert.False(importer.importFile(Path.Combine(PlayerRun.DataDirectory, "car.fbx")));
     }
 
     [Fact]

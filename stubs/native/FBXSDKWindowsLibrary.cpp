@@ -354,9 +354,9 @@ API float FBXFileMesh_GetNormalX(Mesh* m, int i) { return m->normals[i].x; }
 API float FBXFileMesh_GetNormalY(Mesh* m, int i) { return m->normals[i].y; }
 API float FBXFileMesh_GetNormalZ(Mesh* m, int i) { return m->normals[i].z; }
 API int FBXFileMesh_GetVerticeCount(Mesh* m) { return (int)m->points.size(); }
-API int FBXFileMesh_GetVerticeX(Mesh* m, int i) { return (int)m->points[i].position.x; }
-API int FBXFileMesh_GetVerticeY(Mesh* m, int i) { return (int)m->points[i].position.y; }
-API int FBXFileMesh_GetVerticeZ(Mesh* m, int i) { return (int)m->points[i].position.z; }
+API float FBXFileMesh_GetVerticeX(Mesh* m, int i) { return m->points[i].position.x; }
+API float FBXFileMesh_GetVerticeY(Mesh* m, int i) { return m->points[i].position.y; }
+API float FBXFileMesh_GetVerticeZ(Mesh* m, int i) { return m->points[i].position.z; }
 API const char* FBXFileMesh_GetName(Mesh* m) { return m->name.c_str(); }
 API int FBXFileMesh_GetPositionsCount(Mesh* m) { return (int)m->positions.size(); }
 API float FBXFileMesh_GetPositionX(Mesh* m, int i) { return m->positions[i].x; }
