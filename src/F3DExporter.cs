@@ -374,9 +374,13 @@ public class F3DExporter
         rarProcess.WorkingDirectory = mTempDirPath;
         
         Process process = Process.Start (rarProcess);
-        // Waits for 7-Zip to finish before deleting the folder; its exit code is not checked, so a
-        // failed archive still counts as success.
+        // Waits for 7-Zip to finish before deleting the folder; a failed archive fails the export,
+        // and exportMesh then deletes the folder.
         process.WaitForExit ();
+        if (process.ExitCode != 0) 
+        {
+            throw new Exception ("7-Zip failed with exit code " + process.ExitCode);
+        }
         
         cleanupFolder ();
     }
@@ -419,9 +423,9 @@ public class F3DExporter
         F3DXChunk rootChunk = new F3DXChunk ("f3d");
         rootChunk.addAtribute ("version", "1");
         
-        // The writer truncates main.xml at once; on an exception it is never closed, and
-        // exportMesh then deletes the folder.
-        StreamWriter writer = new StreamWriter(mTempDirPath + Constants.folderSeparator + "main.xml", false);
+        // The writer truncates main.xml at once; it is closed on an exception too, and exportMesh
+        // then deletes the folder.
+        using StreamWriter writer = new StreamWriter(mTempDirPath + Constants.folderSeparator + "main.xml", false);
         // Builds the viewport again, replacing the one made in exportMesh's prepareViewport step.
         prepareViewport ();
         
@@ -480,9 +484,8 @@ public class F3DExporter
 		        F3DFBXNode node = nodeObject.GetComponent< F3DFBXNode >();
 		        foreach (F3DModifier modifier in node.modifiers) 
 		        {
-		            // Skins are written only when invisible export is on and the node is visible,
-		            // even though this loop only runs when isOnlyAnimations is off.
-		            if (modifier.type == F3DModifierType.Skin && mSettings.isExportInvisible && !node.isHiddenInVpt) 
+		            // Skins are written for visible nodes, and for hidden ones when invisible export is on.
+		            if (modifier.type == F3DModifierType.Skin && (mSettings.isExportInvisible || !node.isHiddenInVpt)) 
 		            {
 		                writeSkin (node, modifier);
 		            }
@@ -616,6 +619,8 @@ public class F3DExporter
                     copyListObj.Add(objScript);
             }                
             
+            try 
+            {
             int modifierCount = mModifiers.Values.Count;
             int nodeIndex = mObjects.IndexOf (node.gameObject);
             F3DXChunk modifierChunk = new F3DXChunk ("modifier");
@@ -656,15 +661,13 @@ public class F3DExporter
                 surfaceList.Add (new F3DSurface (i, ref mSurfaceID, mTempDirPath));
             }
             
-            // The loop starts at face 1 and reads the material id of the previous face, so face 0
-            // is never written and each face is paired with its predecessor's material.
-            for (int i = 1; i < mesh.numFaces; i ++) 
+            for (int i = 0; i < mesh.numFaces; i ++) 
             {
                 F3DSurface face = mesh.getFace (i);
-                int index = mesh.getFaceMatID (i - 1);
+                int index = mesh.getFaceMatID (i);
                 BinaryWriter stream = surfaceList [index].vertex;
                 // getVertexList returns an empty list, so indexing arrayx[j] throws whenever a
-                // mesh has more than one face.
+                // mesh has a face.
                 List< wtable > arrayx = getVertexList(skin, face.pos.x);
                 List< wtable > arrayy = getVertexList(skin, face.pos.y);
                 List< wtable > arrayz = getVertexList(skin, face.pos.z);
@@ -732,16 +735,18 @@ public class F3DExporter
             }
             
             modifierChunk.addAtribute ("surfaces", surfacesContent);
-
+            }
+            finally 
+            {
             for (int i = 0; i < copyList.Count; i ++) 
             {
                 string original = copyList[i].name;
                 // Removes everything up to and including the first underscore, which is the index
-                // prefix added above; an exception before this point leaves the prefixed names in
-                // the scene.
+                // prefix added above; this runs on an exception too.
                 original = original.Remove(0, original.IndexOf("_") + 1);
                 copyList [i].name =  original;    
                 copyList[i].GetComponent< F3DFBXNode >().nodeName = original;
+            }
             }
         }
         
@@ -750,8 +755,8 @@ public class F3DExporter
     
     
     /// <summary>
-    /// Builds a node chunk recursively with its children; pivots, including target objects and
-    /// nodes of an unlisted superclass, return null.
+    /// Builds a node chunk recursively with its children; pivots, including target objects, nodes
+    /// of an unlisted superclass and hidden nodes when invisible export is off, return null.
     /// </summary>
     private F3DXChunk writeObject (GameObject nodeObject)
     {
@@ -764,7 +769,7 @@ public class F3DExporter
             nodeType = "joint";
         if (!mSettings.isExportInvisible && node.isHiddenInVpt) 
 		{
-			nodeType = "pivot";
+			return null;
 		}
         switch (node.superClass) 
         {
@@ -890,8 +895,8 @@ public class F3DExporter
             int maxmatCount = mesh.maxMatCount;
             List< F3DSurface > surfaceList = new List<F3DSurface> ();
             string surfacesContent = string.Empty;
-            // Surfaces are built only the first time a mesh is seen; a later instance reuses
-            // mInstances and gets an empty surfaces attribute.
+            // Surfaces are built only the first time a mesh is seen; a later instance lists the
+            // surfaces kept in mInstances.
             if (!mInstances.ContainsKey (mesh)) 
             {
                 if (maxmatCount > 0) 
@@ -950,6 +955,13 @@ public class F3DExporter
                 {
                     mInstances.Add (i, surfaceList);
                 }     
+            }
+            else 
+            {
+                foreach (F3DSurface surface in mInstances [mesh]) 
+                {
+                    surfacesContent += surfaceIndexInDictionary (mSurfaces, surface) + ",";
+                }
             }
 
             List< string > arr = new List< string > ();
@@ -1034,7 +1046,7 @@ public class F3DExporter
         }
 		else if (node.type == F3DNodeType.Omni) 
 		{
-			nodeType = "directional";
+			nodeType = "point";
 		}
 		else if(node.type == F3DNodeType.FreeSpot)
 		{
@@ -1078,10 +1090,10 @@ public class F3DExporter
         
         chunk.addAtribute ("class", node.nodeClass.ToString ().ToLower ());
         chunk.addAtribute ("fov", node.fov.ToString ());
-        // When clipping is manual, fixed values 0.1 and 10000 are written instead of the node's
-        // own clip distances.
-        chunk.addAtribute ("nearclip", (node.clipManually ? 0.1f : node.nearclip).ToString ());
-        chunk.addAtribute ("farclip", (node.clipManually ? 10000f : node.farclip).ToString ()); 
+        // Only when clipping is manual are the node's own clip distances written; otherwise the
+        // fixed values 0.1 and 10000.
+        chunk.addAtribute ("nearclip", (node.clipManually ? node.nearclip : 0.1f).ToString ());
+        chunk.addAtribute ("farclip", (node.clipManually ? node.farclip : 10000f).ToString ()); 
 
         // The first camera written becomes active when none is set yet; every later camera is
         // written as inactive.
@@ -1156,9 +1168,9 @@ public class F3DExporter
         {
             float timeFrom = 0;
             float timeTo = anim[state.name].length;
-            // Step = clip length / frame rate in seconds, e.g. 2 s at 30 fps gives a step of about
-            // 0.067 s, about 30 samples; a zero-length clip writes no frames.
-            float cur = anim[state.name].length / anim[state.name].clip.frameRate;
+            // One sample per frame: step = 1 / frame rate in seconds, e.g. 2 s at 30 fps gives 60
+            // samples; a zero-length clip writes no frames.
+            float cur = 1f / anim[state.name].clip.frameRate;
             for (; timeFrom < timeTo; timeFrom += cur) 
             {
                 anim [state.name].time = timeFrom;
@@ -1338,12 +1350,12 @@ public class F3DExporter
                 {
                     baked = source.bakedMaterial;
                 } 
-                else if (source.type == F3DMaterialType.Blend) 
+            }
+            else if (source.type == F3DMaterialType.Blend) 
+            {
+                if (source.map2.type == F3DMaterialType.Standard) 
                 {
-                    if (source.map2.type == F3DMaterialType.Standard) 
-                    {
-                        baked = source.map2;
-                    }
+                    baked = source.map2;
                 }
             }
             
@@ -1589,9 +1601,12 @@ public class F3DExporter
         // is written with ".animation" appended.
         string filePath = mTempDirPath + "/" + mSettings.outputFileName + "_" + mAnimations.Values.Count.ToString ();
         F3DXChunk animationChunk = new F3DXChunk ("animation");
-        // Dictionary.Add throws if this node already has an animation, for example when a map has
-        // both u and v offsets animated.
-        mAnimations.Add (node.gameObject, animationChunk);
+        // A node that already has an animation, for example when a map has both u and v offsets
+        // animated, keeps its first chunk; its samples are the same.
+        if (!mAnimations.ContainsKey (node.gameObject)) 
+        {
+            mAnimations.Add (node.gameObject, animationChunk);
+        }
         List<GameObject> list = gameObjectListFromGameObjectDictionary (mAnimations);
         animationChunk.addAtribute ("id", list.IndexOf (node.gameObject).ToString ());
         animationChunk.addAtribute ("source", Path.GetFileNameWithoutExtension (filePath));

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
+using UnityEngine;
 using Xunit;
 
 public class ExportTests : IDisposable
@@ -44,6 +46,9 @@ public class ExportTests : IDisposable
         Assert.Equal("0,1", attribute(nodes[2], "surfaces"));
         Assert.Equal("0,1", attribute(nodes[2], "materials"));
         Assert.Equal("true", attribute(nodes[4], "active"));
+        // Without manual clipping the fixed clip distances are written.
+        Assert.Equal("0.1", attribute(nodes[4], "nearclip"));
+        Assert.Equal("point", attribute(nodes[5], "class"));
 
         // One surface file per material: two triangles of POSITION, NORMAL, UV0 (x, z, y).
         XElement[] surfaces = f3d.Element("surfaces").Elements("surface").ToArray();
@@ -85,6 +90,18 @@ public class ExportTests : IDisposable
     }
 
     [Fact]
+    public void AnArchiveThat7ZipCantWriteFailsTheExport()
+    {
+        Directory.CreateDirectory(Path.Combine(mOut, "car.farw"));
+
+        PlayerRun run = export(Path.Combine(PlayerRun.DataDirectory, "car.fbx"), Path.Combine(PlayerRun.DataDirectory, "textures"));
+
+        Assert.Equal(1, run.exitCode);
+        Assert.Contains("ERROR: Export failed: 7-Zip failed", run.output);
+        Assert.False(Directory.Exists(Path.Combine(mOut, "tempDir")));
+    }
+
+    [Fact]
     public void AnFBXThatCantBeImportedReportsTheImportersError()
     {
         string broken = Path.Combine(mOut, "broken.fbx");
@@ -105,5 +122,88 @@ public class ExportTests : IDisposable
         Assert.Equal(0, run.exitCode);
         string tree = "RootNode\n\tCar\n\t\tBody\n\t\tWheel\n\tCam\n\tLamp\n";
         Assert.Equal(2, run.output.Split(tree).Length - 1);
+    }
+
+    private bool mExported;
+
+    /// <summary>
+    /// Exports car.fbx in this process, joined as FBXConverter joins it, after prepare has set on
+    /// the nodes, by name, what the FBX library does not report. Null when the export fails.
+    /// </summary>
+    private XElement exportHere(F3DSettings settings, Action<Dictionary<string, F3DFBXNode>> prepare)
+    {
+        if (!Camera.main)
+        {
+            GameObject mainCamera = new GameObject("Main Camera");
+            mainCamera.tag = "MainCamera";
+            mainCamera.AddComponent<Camera>();
+        }
+        FBXFileImporter importer = FBXFileImporter.create();
+        Assert.True(importer.importFile(Path.Combine(PlayerRun.DataDirectory, "car.fbx")));
+        Dictionary<GameObject, FBXFileNode> objects = new Dictionary<GameObject, FBXFileNode>();
+        GameObject root = createObject(importer.getScene().rootNode, null, objects);
+        settings.texturesDirectory = Path.Combine(PlayerRun.DataDirectory, "textures");
+        settings.outputDirectory = mOut;
+        settings.outputFileName = "car.farw";
+        settings.fullPath = Path.Combine(mOut, "car.farw");
+        F3DExporter exporter = new F3DExporter(settings);
+        exporter.onExportFinished = (success, message) => mExported = success;
+        exporter.analizeRootObjectsList(new List<GameObject> { root }, true);
+        Dictionary<string, F3DFBXNode> nodes = new Dictionary<string, F3DFBXNode>();
+        foreach (KeyValuePair<GameObject, FBXFileNode> pair in objects)
+        {
+            pair.Key.GetComponent<F3DFBXNode>().FBXNode = pair.Value;
+            nodes.Add(pair.Value.nodeName, pair.Key.GetComponent<F3DFBXNode>());
+        }
+        prepare(nodes);
+        exporter.exportMesh();
+        importer.destroyAll();
+        if (!mExported)
+        {
+            return null;
+        }
+        using (ZipArchive archive = ZipFile.OpenRead(settings.fullPath))
+        {
+            return XDocument.Load(archive.GetEntry("main.xml").Open()).Root;
+        }
+    }
+
+    private static GameObject createObject(FBXFileNode node, Transform parent, Dictionary<GameObject, FBXFileNode> objects)
+    {
+        GameObject nodeObject = new GameObject(node.nodeName);
+        nodeObject.transform.parent = parent;
+        if (node.currentType == FBXNodeType.Camera)
+        {
+            nodeObject.AddComponent<Camera>();
+        }
+        objects.Add(nodeObject, node);
+        foreach (FBXFileNode child in node.nodeList)
+        {
+            createObject(child, nodeObject.transform, objects);
+        }
+        return nodeObject;
+    }
+
+    [Fact]
+    public void AHiddenNodeIsLeftOutWithoutInvisibleExport()
+    {
+        XElement f3d = exportHere(new F3DSettings(), nodes => nodes["Wheel"].isHiddenInVpt = true);
+
+        Assert.DoesNotContain("Wheel", f3d.Descendants("node").Select(n => attribute(n, "name")));
+    }
+
+    [Fact]
+    public void AVisibleNodesSkinIsWrittenAndAFailureGivesTheObjectsTheirNamesBack()
+    {
+        F3DFBXNode root = null;
+
+        // Skins are written for the root objects; RootNode holds no mesh, so its skin fails.
+        Assert.Null(exportHere(new F3DSettings(), nodes =>
+        {
+            root = nodes["RootNode"];
+            root.modifiers.Add(new F3DModifier { type = F3DModifierType.Skin });
+        }));
+        Assert.Equal("RootNode", root.name);
+        Assert.Equal("RootNode", root.nodeName);
     }
 }
