@@ -130,7 +130,7 @@ public class ExportTests : IDisposable
     /// Exports car.fbx in this process, joined as FBXConverter joins it, after prepare has set on
     /// the nodes, by name, what the FBX library does not report. Null when the export fails.
     /// </summary>
-    private XElement exportHere(F3DSettings settings, Action<Dictionary<string, F3DFBXNode>> prepare)
+    private XElement exportHere(Action<Dictionary<string, F3DFBXNode>> prepare)
     {
         if (!Camera.main)
         {
@@ -142,6 +142,7 @@ public class ExportTests : IDisposable
         Assert.True(importer.importFile(Path.Combine(PlayerRun.DataDirectory, "car.fbx")));
         Dictionary<GameObject, FBXFileNode> objects = new Dictionary<GameObject, FBXFileNode>();
         GameObject root = createObject(importer.getScene().rootNode, null, objects);
+        F3DSettings settings = new F3DSettings();
         settings.texturesDirectory = Path.Combine(PlayerRun.DataDirectory, "textures");
         settings.outputDirectory = mOut;
         settings.outputFileName = "car.farw";
@@ -187,7 +188,7 @@ public class ExportTests : IDisposable
     [Fact]
     public void AHiddenNodeIsLeftOutWithoutInvisibleExport()
     {
-        XElement f3d = exportHere(new F3DSettings(), nodes => nodes["Wheel"].isHiddenInVpt = true);
+        XElement f3d = exportHere(nodes => nodes["Wheel"].isHiddenInVpt = true);
 
         Assert.DoesNotContain("Wheel", f3d.Descendants("node").Select(n => attribute(n, "name")));
     }
@@ -198,7 +199,7 @@ public class ExportTests : IDisposable
         F3DFBXNode root = null;
 
         // Skins are written for the root objects; RootNode holds no mesh, so its skin fails.
-        Assert.Null(exportHere(new F3DSettings(), nodes =>
+        Assert.Null(exportHere(nodes =>
         {
             root = nodes["RootNode"];
             root.modifiers.Add(new F3DModifier { type = F3DModifierType.Skin });
