@@ -188,7 +188,7 @@ public class F3DExporter
         }
         // onExportFinished is invoked without a null check, so it must be assigned before calling
         // this.
-        onExportFinished((bool)isSuccess, errorMsg);
+        onExportFinished(isSuccess, errorMsg);
     }
 
     private void initialize ()
@@ -1586,10 +1586,9 @@ public class F3DExporter
             
             if (mapSource.textureName != null && mapSource.textureName != "") 
             {
-                string file = mapSource.textureName;
 				// The source always names a .png, matching the PNG conversion done in
 				// SaveTextureToFile.
-				mapChunk.addAtribute ("source", Path.GetFileNameWithoutExtension (file) + ".png");
+				mapChunk.addAtribute ("source", Path.GetFileNameWithoutExtension (mapSource.textureName) + ".png");
             }
 		}
         return textureMapIndexInDictionary(mMaps, mapSource).ToString ();

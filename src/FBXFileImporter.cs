@@ -27,7 +27,6 @@ public class FBXFileImporter
 	public static FBXFileImporter create() {
 		FBXFileImporter imp = new FBXFileImporter();
 		if(!imp.init()) {
-			imp = null;
 			return null;
 		}
 		return imp;
@@ -72,8 +71,7 @@ public class FBXFileImporter
 		if (!success) {
 			try {
 				IntPtr unm = FBXFileImporter_GetLastError(mImporter);
-				string error = Marshal.PtrToStringAnsi(unm);
-				mLastError = error;
+				mLastError = Marshal.PtrToStringAnsi(unm);
 			} catch (Exception e) {
 				Debug.LogException(e);
 				mLastError = mes;
@@ -100,11 +98,10 @@ public class FBXFileImporter
 	/// </summary>
 	void processScene() {
 		IntPtr 	scn = FBXFileImporter_GetScene(mImporter);
-		if (scn == null || scn == IntPtr.Zero) {
+		if (scn == IntPtr.Zero) {
 			Debug.LogError("Scene is empty!");
 			return;
 		}
 		mScene = new FBXFileScene(scn);
-		return;
 	}
 }

@@ -219,8 +219,7 @@ public class FBXFileMaterial {
 	/// </summary>
 	private string extractFileName(string path) {
 		int index = Math.Max(path.LastIndexOf(Constants.folderSeparator), path.LastIndexOf("\\")) + 1;
-		string file_name = path.Substring(index, path.Length - index);
-		return file_name;
+		return path.Substring(index, path.Length - index);
 	} 
 	
 	/// <summary>

@@ -114,8 +114,7 @@ public class FBXFileMesh
     /// </summary>
     public bool isEqualMeshPointer(IntPtr pointer)
     {
-        bool isEqual = (mFBXMesh == pointer);
-        return isEqual;
+        return mFBXMesh == pointer;
     }
 
 //=============================================================================
@@ -128,7 +127,7 @@ public class FBXFileMesh
         IntPtr meshNamePointer = FBXFileMesh_GetName(mFBXMesh);
         // Yields null when the library returns a zero pointer, so meshName can be null despite its
         // empty-string default.
-        this.meshName = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(meshNamePointer);
+        this.meshName = Marshal.PtrToStringAnsi(meshNamePointer);
         this.polygonSize = FBXFileMesh_GetPolygonsSize(mFBXMesh);
 
         this.isCCW = FBXFileMesh_GetIsCCW(mFBXMesh);
@@ -278,7 +277,6 @@ public class FBXFileMesh
         catch (Exception e)
         {
             Debug.LogException(e);
-            return;
         }
     }
 
@@ -291,22 +289,19 @@ public class FBXFileMesh
     public string getInputs()
     {
         IntPtr inputsPointer = FBXFileMesh_GetInputs(mFBXMesh);
-        string inputsString = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(inputsPointer);
-        return inputsString;
+        return Marshal.PtrToStringAnsi(inputsPointer);
     }
 
     public string getFormats()
     {
         IntPtr formatsPointer = FBXFileMesh_GetFormats(mFBXMesh);
-        string formatsString = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(formatsPointer);
-        return formatsString;
+        return Marshal.PtrToStringAnsi(formatsPointer);
     }
 
     public string getTransform()
     {
         IntPtr transformPointer = FBXFileMesh_GetTransform(mFBXMesh);
-        string transformString = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(transformPointer);
-        return transformString;
+        return Marshal.PtrToStringAnsi(transformPointer);
     }
 
     /// <summary>

@@ -131,8 +131,7 @@ public class FBXFileNode
     public string getPlatformIerarchy(int index)
     {
         IntPtr ierarchyPtr = FBXFileNode_GetIerarchy(mNode, 0);
-        string ierarchy = Marshal.PtrToStringAnsi(ierarchyPtr);
-        return ierarchy;
+        return Marshal.PtrToStringAnsi(ierarchyPtr);
     }
 
     /// <summary>
@@ -246,7 +245,6 @@ public class FBXFileNode
     public string getTransformTag()
     {
         IntPtr transformPointer = FBXFileNode_GetNodeTransform(mNode);
-        string transform = Marshal.PtrToStringAnsi(transformPointer);
-        return transform;
+        return Marshal.PtrToStringAnsi(transformPointer);
     }
 }

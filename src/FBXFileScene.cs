@@ -42,9 +42,7 @@ public class FBXFileScene
 
         foreach (FBXFileMesh m in mMeshList)
         {
-            bool isEqual = m.isEqualMeshPointer(pointer);
-         
-            if (isEqual == true)
+            if (m.isEqualMeshPointer(pointer))
             {
                 mesh = m;
                 break;
