@@ -362,18 +362,18 @@ public class F3DExporter
     
     private void archivateFile ()
     {
-        string rarPath = Application.streamingAssetsPath + Constants.folderSeparator  + "7za.exe";
+        string sevenZipPath = Application.streamingAssetsPath + Constants.folderSeparator  + "7za.exe";
         // Zips every file in the temp folder into fullPath with -r; paths are quoted to allow
         // spaces.
         string arguments = "-tzip a -r \"" + mSettings.fullPath + "\" \"" + mTempDirPath + Constants.folderSeparator  + "*.*\"";
         
         UnityEngine.Debug.Log(arguments);
         
-        ProcessStartInfo rarProcess = new ProcessStartInfo(rarPath, arguments);
-        rarProcess.UseShellExecute = true;
-        rarProcess.WorkingDirectory = mTempDirPath;
+        ProcessStartInfo sevenZipStartInfo = new ProcessStartInfo(sevenZipPath, arguments);
+        sevenZipStartInfo.UseShellExecute = true;
+        sevenZipStartInfo.WorkingDirectory = mTempDirPath;
         
-        Process process = Process.Start (rarProcess);
+        Process process = Process.Start (sevenZipStartInfo);
         // Waits for 7-Zip to finish before deleting the folder; a failed archive fails the export,
         // and exportMesh then deletes the folder.
         process.WaitForExit ();
@@ -603,20 +603,20 @@ public class F3DExporter
         {
             skin.weightAllVertices = true;
                     
-            // copyList is the same list as mObjects, not a copy, so the renames below change the
-            // live scene objects until they are undone at the end of this method.
-            List<GameObject> copyList = mObjects;
-            List<F3DFBXNode > copyListObj  = new List<F3DFBXNode >();
+            // objects is mObjects itself, so the renames below change the live scene objects until
+            // they are undone at the end of this method.
+            List<GameObject> objects = mObjects;
+            List<F3DFBXNode > objectNodes  = new List<F3DFBXNode >();
             
-            for (int i = 0; i < copyList.Count; i ++) 
+            for (int i = 0; i < objects.Count; i ++) 
             {
                 // Each object's name gets a prefix of its list index plus an underscore, e.g.
                 // "3_Arm", so bone names resolve to distinct objects; the prefix is stripped again
                 // after the surfaces are written.
-                copyList [i].name =  i.ToString () + "_" + copyList [i].name;                   
-                    F3DFBXNode objScript = copyList [i].GetComponent<F3DFBXNode >();
-                        objScript.nodeName = copyList [i].name;
-                    copyListObj.Add(objScript);
+                objects [i].name =  i.ToString () + "_" + objects [i].name;                   
+                    F3DFBXNode objScript = objects [i].GetComponent<F3DFBXNode >();
+                        objScript.nodeName = objects [i].name;
+                    objectNodes.Add(objScript);
             }                
             
             try 
@@ -634,7 +634,7 @@ public class F3DExporter
             string bonesIndexString = string.Empty;
             for (int i = 0; i < bones; i ++) 
             {
-                bonesIndexString += (getBoneIndex(copyListObj, skin.GetBoneName(i, 0)).ToString () + ",");
+                bonesIndexString += (getBoneIndex(objectNodes, skin.GetBoneName(i, 0)).ToString () + ",");
             }
             
             modifierChunk.addAtribute (
@@ -738,14 +738,14 @@ public class F3DExporter
             }
             finally 
             {
-            for (int i = 0; i < copyList.Count; i ++) 
+            for (int i = 0; i < objects.Count; i ++) 
             {
-                string original = copyList[i].name;
+                string original = objects[i].name;
                 // Removes everything up to and including the first underscore, which is the index
                 // prefix added above; this runs on an exception too.
                 original = original.Remove(0, original.IndexOf("_") + 1);
-                copyList [i].name =  original;    
-                copyList[i].GetComponent< F3DFBXNode >().nodeName = original;
+                objects [i].name =  original;    
+                objects[i].GetComponent< F3DFBXNode >().nodeName = original;
             }
             }
         }
@@ -1170,8 +1170,8 @@ public class F3DExporter
             float timeTo = anim[state.name].length;
             // One sample per frame: step = 1 / frame rate in seconds, e.g. 2 s at 30 fps gives 60
             // samples; a zero-length clip writes no frames.
-            float cur = 1f / anim[state.name].clip.frameRate;
-            for (; timeFrom < timeTo; timeFrom += cur) 
+            float step = 1f / anim[state.name].clip.frameRate;
+            for (; timeFrom < timeTo; timeFrom += step) 
             {
                 anim [state.name].time = timeFrom;
 				// Each sample writes the node's FBX matrix, which setting the animation time does
@@ -1293,19 +1293,19 @@ public class F3DExporter
         string numbers = string.Empty;
         for (int i = 0; i < knotsCount; i ++) 
         {
-            Vector3 result3 = inverter.MultiplyPoint (getKnotPoint (splines, index, i));
-            Vector3 result2 = inverter.MultiplyPoint (getInVec (splines, index, i));
-            Vector3 result = inverter.MultiplyPoint (getOutVec (splines, index, i));
-            numbers +=  result3.x + ",";
-            numbers += result3.z + ",";
-            numbers += result3.y + ",";
-            numbers += result2.x + ",";
-            numbers += result2.z + ",";
-            numbers += result2.y + ",";
+            Vector3 knotPoint = inverter.MultiplyPoint (getKnotPoint (splines, index, i));
+            Vector3 inVector = inverter.MultiplyPoint (getInVec (splines, index, i));
+            Vector3 outVector = inverter.MultiplyPoint (getOutVec (splines, index, i));
+            numbers +=  knotPoint.x + ",";
+            numbers += knotPoint.z + ",";
+            numbers += knotPoint.y + ",";
+            numbers += inVector.x + ",";
+            numbers += inVector.z + ",";
+            numbers += inVector.y + ",";
             
-            numbers += result.z + ",";
-            numbers += result.x + ",";
-            numbers += result.y + ",";
+            numbers += outVector.z + ",";
+            numbers += outVector.x + ",";
+            numbers += outVector.y + ",";
         }
         
         splineChunk.addAtribute ("stream", numbers);
