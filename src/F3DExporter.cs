@@ -1598,7 +1598,7 @@ public class F3DExporter
     {	
         // The file name is built from the output file name and the animation count, and the file
         // is written with ".animation" appended.
-        string filePath = mTempDirPath + "/" + mSettings.outputFileName + "_" + mAnimations.Values.Count.ToString ();
+        string filePath = mTempDirPath + Constants.folderSeparator + mSettings.outputFileName + "_" + mAnimations.Values.Count.ToString ();
         F3DXChunk animationChunk = new F3DXChunk ("animation");
         // A node that already has an animation, for example when a map has both u and v offsets
         // animated, keeps its first chunk; its samples are the same.
